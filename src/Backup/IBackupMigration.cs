@@ -1,0 +1,7 @@
+namespace Configurator.Backup
+{
+    public interface IBackupMigration
+    {
+        MigratedBackupData MigrateToNewest(IBackupFile backup);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Configurator.Backup
+{
+    public interface IMigratedBackupData
+    {
+        IEnumerable<MigratedBackupData.Entry> Entries { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Configurator.Configuration.versions
+{
+    public interface IConfigurationLoader
+    {
+        Configuration LoadConfiguration(int version);
+    }
+}

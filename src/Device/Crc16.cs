@@ -1,0 +1,65 @@
+using System;
+using System.Linq;
+
+namespace Configurator.Device
+{
+    public static class Crc16
+    {
+        public static ushort CalculateShort(byte[] input, int offset, int count)
+        {
+            return ByteArrayExtensions.ToUShortReverse(Calculate(input, offset, count), 0);
+        }
+        public static byte[] Calculate(byte[] input, int offset, int count)
+        {
+            if (mskTable == null)
+            {
+                mskTable = new ulong[256];
+                for (int i = 0; i < mskTable.Length; i++)
+                {
+                    ulong data = (ulong)i;
+
+                    data = ReverseBits(data,16);
+                    for (int j = 0; j < 8; j++)
+                    {
+                        if ((data & 0x8000) != 0)
+                        { data = (data << 1) ^ 0x1021; }
+                        else
+                        { data <<= 1; }
+                    }
+
+                    data = ReverseBits(data, 16);
+
+                    mskTable[i] = data;
+                }
+            }
+
+            ulong crc = ReverseBits(0xFFFF, 16);
+
+            for (int i = offset; i < (offset+count); i++)
+            {
+                crc = mskTable[(crc ^ input[i]) & 0xff] ^ (crc >> 8);
+            }
+
+            var data2 = (BitConverter.GetBytes((crc ^ 0) & 0xFFFF));
+            if (BitConverter.IsLittleEndian == false)
+            {
+                Array.Reverse(data2);
+            }
+            return data2;
+        }
+
+        private static ulong ReverseBits(ulong value, int valueLength)
+        {
+            ulong reversedValue = 0;
+            for (int i = valueLength - 1; i >= 0; i--)
+            {
+                reversedValue |= (value & 0x01) << i;
+                value >>= 1;
+            }
+
+            return reversedValue;
+        }
+
+        private static ulong[] mskTable;
+    }
+}

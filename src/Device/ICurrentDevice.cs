@@ -1,0 +1,11 @@
+using Configurator.Device;
+using Configurator.Device.Searching;
+
+namespace Configurator.Device
+{
+    public interface ICurrentDevice
+    {
+        IDevice Device { get; }
+        IDeviceInfo DeviceInfo { get; }
+    }
+}

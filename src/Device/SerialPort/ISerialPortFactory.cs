@@ -1,0 +1,7 @@
+namespace Configurator.Device.SerialPort
+{
+    public interface ISerialPortFactory
+    {
+        ISerialPort CreateSerialPort(string portName);
+    }
+}

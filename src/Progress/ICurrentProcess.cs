@@ -1,0 +1,9 @@
+using Configurator.UI;
+
+namespace Configurator.Progress
+{
+    public interface ICurrentProcess
+    {
+        IProcess Process { get; }
+    }
+}

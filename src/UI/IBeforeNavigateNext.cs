@@ -1,0 +1,10 @@
+using System.ComponentModel;
+using System.Threading.Tasks;
+
+namespace Configurator.UI
+{
+    public interface IBeforeNavigateNext
+    {
+        Task BeforeNavigateNextAsync(CancelEventArgs args);
+    }
+}

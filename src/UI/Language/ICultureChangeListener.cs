@@ -1,0 +1,7 @@
+namespace Configurator.UI.Language
+{
+    public interface ICultureChangeListener
+    {
+        void CultureChanged();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Configurator.Update.Firmware
+{
+    public interface IHexFileLoadService
+    {
+        HexFile LoadHexFile();
+    }
+}
