@@ -5,7 +5,7 @@ namespace Configurator
     public interface ICommandLineArgs
     {
         [Option(shortName: 'f', longName: "hex-file", Required = false, HelpText = "Path to hex file, will overrule resource in GUI")]
-        string ExplicitHexFilePath { get; }
+        string ExplicitHexFilePath { get; set; }
 
         [Option(shortName: 'v', longName: "verbose", Required = false, HelpText = "Enable logging to file")]
         string Verbosity { get; set; }

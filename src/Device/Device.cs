@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using Configurator.Device.SerialPort;
+using Configurator.Utilities;
 using Microsoft.Extensions.Logging;
 
 namespace Configurator.Device

@@ -5,10 +5,21 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Configurator.Device.SerialPort;
+using Configurator.Utilities;
 using Microsoft.Extensions.Logging;
 
 namespace Configurator.Device
 {
+    // Passed to lambdas so that parameter names are informative
+    public delegate RawDataRequest RequestLockHandler(Action<RawDataRequest> lockedAction);
+
+    public delegate IDeviceDataReader DeviceDataReaderFactory(ISerialPort port, CancellationToken cancellation, RequestLockHandler requestLocking, Action<RawDataResponse> responseHandler);
+
+    public interface IDeviceDataReader
+    {
+        Task ReadAsync();
+    }
+
     public class DeviceDataReader : IDeviceDataReader
     {
         private enum BufferReadResponses

@@ -4,6 +4,7 @@ using Configurator.Device.Api.Time;
 using Configurator.Device.Api.Version;
 using Configurator.Device.Api.WhoAreYou;
 using Configurator.Device.Searching;
+using Configurator.Device.SerialPort;
 using Microsoft.Extensions.Logging;
 
 namespace Configurator.Device
@@ -21,6 +22,7 @@ namespace Configurator.Device
             
             builder.RegisterType<DeviceCompatibilityCheckService>().As<IDeviceCompatibilityCheckService>().SingleInstance();
             builder.RegisterType<DeviceConfiguration>().AsSelf().InstancePerDependency();
+            builder.RegisterType<SerialPortFactory>().As<ISerialPortFactory>().InstancePerDependency();
             builder.RegisterType<WmiComPortSearcher>().As<IWmiComPortSearcher>().InstancePerDependency();
             builder.RegisterType<DeviceFinder>().As<IDeviceFinder>().SingleInstance();
             builder.RegisterType<CurrentDeviceSetter>().AsSelf().As<ICurrentDevice>().SingleInstance();

@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Autofac;
+using Configurator.Backup.UI;
 using Configurator.Device.UI;
 using Configurator.Progress.UI;
 using Configurator.UI.Language;
@@ -22,6 +23,8 @@ namespace Configurator.UI
             builder.RegisterType<LanguageSelection>().AsSelf().InstancePerDependency();
             builder.RegisterType<DeviceSelection>().AsSelf().InstancePerDependency();
             builder.RegisterType<UpdateBackupConfiguration>().AsSelf().InstancePerDependency();
+            builder.RegisterType<BackupConfiguration>().AsSelf().InstancePerDependency();
+            builder.RegisterType<RestoreConfiguration>().AsSelf().InstancePerDependency();
             builder.RegisterType<Process>().AsSelf().InstancePerDependency();
 
             builder.RegisterType<MainMenu>().AsSelf().InstancePerDependency();

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Configurator.Device.Api.Version;
-using Configurator.Device.UI;
 using Microsoft.Extensions.Logging;
 
 #nullable enable
@@ -15,14 +14,14 @@ namespace Configurator.Device.Searching
     {
         private readonly DeviceApiControllerFactory _deviceApiControllerFactory;
         private readonly DeviceFactory _deviceFactory;
-        private readonly ILogger<DeviceSelection> _logger;
+        private readonly ILogger<DeviceFinder> _logger;
         private readonly IDeviceCompatibilityCheckService _deviceCompatibilityCheckService;
         private readonly Dictionary<string, DeviceInfo> _searchResults;
         private readonly object _lockObj = new object();
         private readonly Dictionary<string, CancellationTokenSource> _runningScans = new Dictionary<string, CancellationTokenSource>();
         private readonly IWmiComPortSearcher _wmiComPortSearcher;
         
-        public DeviceFinder(DeviceApiControllerFactory deviceApiControllerFactory, DeviceFactory deviceFactory, IWmiComPortSearcher wmiComPortSearcher, ILogger<DeviceSelection> logger, IDeviceCompatibilityCheckService deviceCompatibilityCheckService)
+        public DeviceFinder(DeviceApiControllerFactory deviceApiControllerFactory, DeviceFactory deviceFactory, IWmiComPortSearcher wmiComPortSearcher, ILogger<DeviceFinder> logger, IDeviceCompatibilityCheckService deviceCompatibilityCheckService)
         {
             _deviceApiControllerFactory = deviceApiControllerFactory;
             _deviceFactory = deviceFactory;
@@ -172,7 +171,7 @@ namespace Configurator.Device.Searching
             _cts?.Dispose();
         }
 
-        private class DeviceInfo : IDeviceInfo
+        internal class DeviceInfo : IDeviceInfo
         {
             public DeviceInfo()
             {

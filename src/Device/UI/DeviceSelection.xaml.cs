@@ -43,12 +43,12 @@ namespace Configurator.Device.UI
             {
                 get
                 {
-                    var res = string.Format(Resources.TUT_DeviceSelection_Entry, Device.Port ?? "UNKNOWN");
+                    var res = string.Format(Properties.Resources.TUT_DeviceSelection_Entry, Device.Port ?? "UNKNOWN");
                     logger.LogTrace("Requesting Status for port {port} status {status}", Device.Port, Info.Status);
                     if (Info.Status == Searching.DeviceStatus.InvalidUc)
-                        res = $"{res} ({Resources.TUT_DeviceSelection_InvalidFirmware})";
+                        res = $"{res} ({Properties.Resources.TUT_DeviceSelection_InvalidFirmware})";
                     else if (Info.Status == Searching.DeviceStatus.OnlyBackup)
-                        res = $"{res} ({Resources.TUT_DeviceSelection_NewerFirmware})";
+                        res = $"{res} ({Properties.Resources.TUT_DeviceSelection_NewerFirmware})";
 
                     return res;
                 }
@@ -58,7 +58,7 @@ namespace Configurator.Device.UI
 
             public override string ToString()
             {
-                return string.Format(Resources.TUT_DeviceSelection_Entry, Device?.Port ?? "UNKNOWN");
+                return string.Format(Properties.Resources.TUT_DeviceSelection_Entry, Device?.Port ?? "UNKNOWN");
             }
         }
 
