@@ -26,7 +26,7 @@ namespace Configurator.UI
         /// Registered under the name FaIcon, which the FaIcon wrapper property reads and writes.
         /// </summary>
         public static readonly DependencyProperty FaIconProperty =
-            DependencyProperty.Register("FaIcon",typeof(string), typeof(FAButton), new UIPropertyMetadata("&#xf004;"));
+            DependencyProperty.Register("FaIcon",typeof(string), typeof(FAButton), new UIPropertyMetadata("\uf004"));
 
         public string LabelContent
         {

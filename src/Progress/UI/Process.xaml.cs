@@ -33,7 +33,7 @@ namespace Configurator.Progress.UI
             _navigationUI.PreviousButtonState = NavigationButtonState.Hidden;
             _navigationUI.NextButtonState = NavigationButtonState.Disabled;
             ProgressBar.Minimum = 0;
-            ProgressBar.Maximum = 1;
+            ProgressBar.Maximum = 100;
             ProgressHandler = new ProgressHandler(percentage => SetProgress(percentage));
             Loaded += async (sender, args) => await OnLoad();
         }

@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Navigation;
 using Configurator.UI.MessageDialog;
 
@@ -25,6 +26,7 @@ namespace Configurator.UI.MainWindow {
 
             // Add dialog box layer
             messageDialog.DialogContext.DialogVisibility = Visibility.Hidden;
+            Grid.SetRowSpan(messageDialog, MainGrid.RowDefinitions.Count);
             MainGrid.Children.Add(messageDialog);
 
             NextButton.Click += async (sender, args) => await NextButton_Click(sender, args);
