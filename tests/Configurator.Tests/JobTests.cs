@@ -58,19 +58,21 @@ namespace Configurator.Tests
             using (var container = TestHost.Build(new CommandLineArgs(), valid, newer, otherUc, silent))
             {
                 var finder = container.Resolve<IDeviceFinder>();
+                var reported = new System.Collections.Concurrent.ConcurrentDictionary<string, IDeviceInfo>();
+                finder.OnDeviceArrived = device => reported[device.Device.Port] = device;
                 finder.StartSearching();
-                await TestHost.WaitUntil(() => finder.ActiveDevices.Count == 3);
+                await TestHost.WaitUntil(() => reported.Count == 3);
                 // WhoAreYou on the silent port has timed out by now
                 await Task.Delay(1500);
                 await finder.StopSearching();
 
-                var found = finder.ActiveDevices.ToDictionary(x => x.Device.Port, x => x.Status);
-                Assert.Equal(3, found.Count);
-                Assert.Equal(DeviceStatus.Valid, found[valid]);
-                Assert.Equal(DeviceStatus.OnlyBackup, found[newer]);
-                Assert.Equal(DeviceStatus.InvalidUc, found[otherUc]);
+                Assert.Equal(3, reported.Count);
+                Assert.Equal(DeviceStatus.Valid, reported[valid].Status);
+                Assert.Equal(DeviceStatus.OnlyBackup, reported[newer].Status);
+                Assert.Equal(DeviceStatus.InvalidUc, reported[otherUc].Status);
 
-                var chosen = finder.ActiveDevices.Single(x => x.Device.Port == valid);
+                // DeviceSelection: the chosen one becomes current
+                var chosen = reported[valid];
                 container.Resolve<CurrentDeviceSetter>().InitializeDevice(chosen.Device, chosen);
                 var current = container.Resolve<ICurrentDevice>();
                 Assert.Same(chosen.Device, current.Device);
@@ -86,7 +88,7 @@ namespace Configurator.Tests
             using (var fake = StartFake(path, settings: settings))
             using (var container = TestHost.Build(new CommandLineArgs(), path))
             {
-                await TestHost.ConnectAsync(container);
+                await TestHost.ConnectAsync(container, path);
                 var page = new ProcessPage();
 
                 await container.Resolve<BackupProcessFactory>().Create(_file).StartAsync(page);
@@ -113,7 +115,7 @@ namespace Configurator.Tests
             using (var fake = StartFake(path))
             using (var container = TestHost.Build(new CommandLineArgs(), path))
             {
-                await TestHost.ConnectAsync(container);
+                await TestHost.ConnectAsync(container, path);
 
                 await container.Resolve<RestoreProcessFactory>().Create(_file).StartAsync(new ProcessPage());
 
@@ -130,7 +132,7 @@ namespace Configurator.Tests
             var fake = StartFake(path, build: 100, settings: VersionOneSettings());
             using (var container = TestHost.Build(args, path))
             {
-                var info = await TestHost.ConnectAsync(container);
+                var info = await TestHost.ConnectAsync(container, path);
                 Assert.Equal(DeviceStatus.Valid, info.Status);
                 await container.Resolve<UpdateProcessFactory>().Create(backupFile).StartAsync(new ProcessPage());
             }
@@ -192,7 +194,7 @@ namespace Configurator.Tests
             using (var fake = StartFake(path, settings: VersionOneSettings()))
             using (var container = TestHost.Build(new CommandLineArgs(), path))
             {
-                await TestHost.ConnectAsync(container);
+                await TestHost.ConnectAsync(container, path);
                 var process = container.Resolve<BackupProcessFactory>().Create(_file);
 
                 await Assert.ThrowsAsync<TaskCanceledException>(() => process.StartAsync(new ProcessPage(progress => process.Cancel())));
@@ -234,14 +236,13 @@ namespace Configurator.Tests
             var fake = StartFake(path);
             using (var container = TestHost.Build(new CommandLineArgs(), path))
             {
-                var info = await TestHost.ConnectAsync(container);
+                var info = await TestHost.ConnectAsync(container, path);
                 var current = container.Resolve<ICurrentDevice>();
 
                 fake.Stop();
 
-                await TestHost.WaitUntil(() => current.Device == null);
+                await TestHost.WaitUntil(() => current.Device == null && !info.Device.IsOpen);
                 Assert.Null(current.DeviceInfo);
-                Assert.False(info.Device.IsOpen);
             }
         }
     }

@@ -156,22 +156,14 @@ namespace Configurator.Tests
 
     public class ConfigurationTests
     {
-        private class Info : IDeviceInfo
-        {
-            public Info(ushort build) => Version = new VersionInfo(IntegratedMicroController.UC_ID_R5F104GL, build);
-            public IDevice Device => null;
-            public VersionInfo Version { get; }
-            public DeviceStatus Status => DeviceStatus.Valid;
-        }
-
         [Fact]
         public void LoadByDevice_ChoosesTheVersionOfTheFirmwareBuild_ElseTheCurrentOne()
         {
             using var container = TestHost.Build(new CommandLineArgs());
             var loader = container.Resolve<DeviceConfigurationLoader>();
 
-            Assert.Equal(1, loader.LoadByDeviceOrDefault(new Info(100)).Version);
-            Assert.Equal(2, loader.LoadByDeviceOrDefault(new Info(555)).Version);
+            Assert.Equal(1, loader.LoadByDeviceOrDefault(new DeviceInfo(null, new VersionInfo(IntegratedMicroController.UC_ID_R5F104GL, 100), DeviceStatus.Valid)).Version);
+            Assert.Equal(2, loader.LoadByDeviceOrDefault(new DeviceInfo(null, new VersionInfo(IntegratedMicroController.UC_ID_R5F104GL, 555), DeviceStatus.Valid)).Version);
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Configurator.Device;
+using Configurator.Device.Api.Version;
 using Configurator.Device.Searching;
 using Configurator.Progress;
 using Configurator.UI;
@@ -39,16 +40,15 @@ namespace Configurator.Tests
         }
 
         /// <summary>
-        /// Finds the device with DeviceFinder and makes it current as DeviceSelection does
+        /// Checks the device on the port and makes it current, as App does with -p
         /// </summary>
-        public static async Task<IDeviceInfo> ConnectAsync(IContainer container)
+        public static async Task<IDeviceInfo> ConnectAsync(IContainer container, string port)
         {
-            var finder = container.Resolve<IDeviceFinder>();
-            finder.StartSearching();
-            await WaitUntil(() => finder.ActiveDevices.Count > 0);
-            await finder.StopSearching();
-            var info = finder.ActiveDevices.Single();
-            container.Resolve<CurrentDeviceSetter>().InitializeDevice(info.Device, info);
+            var device = container.Resolve<DeviceFactory>().Create(port);
+            var api = container.Resolve<DeviceApiControllerFactory>().CreateApiController(device);
+            var result = await container.Resolve<IDeviceCompatibilityCheckService>().CheckDevice(device, api);
+            var info = new DeviceInfo(device, result.Version, result.Status);
+            container.Resolve<CurrentDeviceSetter>().InitializeDevice(device, info);
             return info;
         }
 
@@ -82,6 +82,20 @@ namespace Configurator.Tests
             public void StartRecoverFlow() { }
             public void StartUpdateFlow() { }
         }
+    }
+
+    public class DeviceInfo : IDeviceInfo
+    {
+        public DeviceInfo(IDevice device, VersionInfo version, DeviceStatus status)
+        {
+            Device = device;
+            Version = version;
+            Status = status;
+        }
+
+        public IDevice Device { get; }
+        public VersionInfo Version { get; }
+        public DeviceStatus Status { get; }
     }
 
     /// <summary>
