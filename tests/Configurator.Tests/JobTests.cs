@@ -58,8 +58,9 @@ namespace Configurator.Tests
             using (var container = TestHost.Build(new CommandLineArgs(), valid, newer, otherUc, silent))
             {
                 var finder = container.Resolve<IDeviceFinder>();
-                var reported = new System.Collections.Concurrent.ConcurrentDictionary<string, IDeviceInfo>();
-                finder.OnDeviceArrived = device => reported[device.Device.Port] = device;
+                var reported = new System.Collections.Concurrent.ConcurrentDictionary<string, (IDeviceInfo Info, DeviceStatus Status)>();
+                // the status as reported on arrival; the finder keeps checking the devices afterwards
+                finder.OnDeviceArrived = device => reported[device.Device.Port] = (device, device.Status);
                 finder.StartSearching();
                 await TestHost.WaitUntil(() => reported.Count == 3);
                 // WhoAreYou on the silent port has timed out by now
@@ -72,7 +73,7 @@ namespace Configurator.Tests
                 Assert.Equal(DeviceStatus.InvalidUc, reported[otherUc].Status);
 
                 // DeviceSelection: the chosen one becomes current
-                var chosen = reported[valid];
+                var chosen = reported[valid].Info;
                 container.Resolve<CurrentDeviceSetter>().InitializeDevice(chosen.Device, chosen);
                 var current = container.Resolve<ICurrentDevice>();
                 Assert.Same(chosen.Device, current.Device);
