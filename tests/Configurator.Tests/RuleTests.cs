@@ -162,8 +162,8 @@ namespace Configurator.Tests
             using var container = TestHost.Build(new CommandLineArgs());
             var loader = container.Resolve<DeviceConfigurationLoader>();
 
-            Assert.Equal(1, loader.LoadByDeviceOrDefault(new DeviceInfo(null, new VersionInfo(IntegratedMicroController.UC_ID_R5F104GL, 100), DeviceStatus.Valid)).Version);
-            Assert.Equal(2, loader.LoadByDeviceOrDefault(new DeviceInfo(null, new VersionInfo(IntegratedMicroController.UC_ID_R5F104GL, 555), DeviceStatus.Valid)).Version);
+            Assert.Equal(1, loader.LoadByDeviceOrDefault(new DeviceFinder.DeviceInfo { Version = new VersionInfo(IntegratedMicroController.UC_ID_R5F104GL, 100) }).Version);
+            Assert.Equal(2, loader.LoadByDeviceOrDefault(new DeviceFinder.DeviceInfo { Version = new VersionInfo(IntegratedMicroController.UC_ID_R5F104GL, 555) }).Version);
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
 using Configurator.Device;
-using Configurator.Device.Api.Version;
 using Configurator.Device.Searching;
 using Configurator.Progress;
 using Configurator.UI;
@@ -47,7 +46,7 @@ namespace Configurator.Tests
             var device = container.Resolve<DeviceFactory>().Create(port);
             var api = container.Resolve<DeviceApiControllerFactory>().CreateApiController(device);
             var result = await container.Resolve<IDeviceCompatibilityCheckService>().CheckDevice(device, api);
-            var info = new DeviceInfo(device, result.Version, result.Status);
+            var info = new DeviceFinder.DeviceInfo { Device = device, Api = api, Status = result.Status, Version = result.Version };
             container.Resolve<CurrentDeviceSetter>().InitializeDevice(device, info);
             return info;
         }
@@ -82,20 +81,6 @@ namespace Configurator.Tests
             public void StartRecoverFlow() { }
             public void StartUpdateFlow() { }
         }
-    }
-
-    public class DeviceInfo : IDeviceInfo
-    {
-        public DeviceInfo(IDevice device, VersionInfo version, DeviceStatus status)
-        {
-            Device = device;
-            Version = version;
-            Status = status;
-        }
-
-        public IDevice Device { get; }
-        public VersionInfo Version { get; }
-        public DeviceStatus Status { get; }
     }
 
     /// <summary>
