@@ -16,6 +16,7 @@ using Configurator.Progress;
 using Configurator.UI;
 using Microsoft.Extensions.Logging;
 using Serilog;
+using Serilog.Extensions.Logging;
 
 namespace Configurator
 {
@@ -85,7 +86,7 @@ namespace Configurator
                 }
 
                 var logger = new LoggerConfiguration().MinimumLevel.Verbose().WriteTo.File(LogFile).CreateLogger();
-                logging.AddSerilog(logger, true).SetMinimumLevel(Enum.Parse<LogLevel>(args.Verbosity, true));
+                logging.AddSerilog(logger, true).AddFilter<SerilogLoggerProvider>(null, Enum.Parse<LogLevel>(args.Verbosity, true));
             });
         }
 
