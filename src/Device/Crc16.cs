@@ -14,8 +14,8 @@ namespace Configurator.Device
         {
             if (mskTable == null)
             {
-                mskTable = new ulong[256];
-                for (int i = 0; i < mskTable.Length; i++)
+                var table = new ulong[256];
+                for (int i = 0; i < table.Length; i++)
                 {
                     ulong data = (ulong)i;
 
@@ -30,8 +30,10 @@ namespace Configurator.Device
 
                     data = ReverseBits(data, 16);
 
-                    mskTable[i] = data;
+                    table[i] = data;
                 }
+
+                mskTable = table;
             }
 
             ulong crc = ReverseBits(0xFFFF, 16);

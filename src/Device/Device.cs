@@ -64,7 +64,7 @@ namespace Configurator.Device
                         {
                             if (_queuedRequests.TryDequeue(out var queuedRequest))
                             {
-                                queuedRequest.Completion.SetCanceled();
+                                queuedRequest.Completion.TrySetCanceled();
                             }
                         }
 

@@ -60,12 +60,15 @@ namespace Configurator.UI
         {
             _specialWindow = SpecialWindow.Device;
             var pageReference = LoadPage(typeof(DeviceSelection));
+            var oldPage = _currentPage;
             Navigate(pageReference);
+            oldPage?.LifetimeScope.Dispose();
         }
 
         public void DeviceDisconnect()
         {
             _currentFlow = NavigationFlow.Create<DeviceSelection, MainMenu>();
+            _specialWindow = SpecialWindow.None;
             LoadCurrentFlowPage();
         }
 
@@ -73,7 +76,9 @@ namespace Configurator.UI
         {
             _specialWindow = SpecialWindow.Language;
             var pageReference = LoadPage(typeof(LanguageSelection));
+            var oldPage = _currentPage;
             Navigate(pageReference);
+            oldPage?.LifetimeScope.Dispose();
         }
 
         public async Task NextAsync()

@@ -54,7 +54,7 @@ namespace Configurator.Tests
             using (StartFake(valid))
             using (StartFake(newer, build: 300))
             using (StartFake(otherUc, uc: 0))
-            using (new PseudoTerminal(silent))
+            using (var silentPort = new PseudoTerminal(silent))
             using (var container = TestHost.Build(new CommandLineArgs(), valid, newer, otherUc, silent))
             {
                 var finder = container.Resolve<IDeviceFinder>();
@@ -65,6 +65,14 @@ namespace Configurator.Tests
                 await TestHost.WaitUntil(() => reported.Count == 3);
                 // WhoAreYou on the silent port has timed out by now
                 await Task.Delay(1500);
+
+                // a port that vanishes is no longer probed, once the check under way has timed out
+                var buffer = new byte[256];
+                Assert.True(silentPort.Read(buffer, 1000) > 0);
+                ((TestHost.PortSearcher)container.Resolve<IWmiComPortSearcher>()).Ports = new[] { valid, newer, otherUc };
+                await Task.Delay(2000);
+                while (silentPort.Read(buffer, 0) > 0) { }
+                Assert.Equal(0, silentPort.Read(buffer, 2000));
                 await finder.StopSearching();
 
                 Assert.Equal(3, reported.Count);

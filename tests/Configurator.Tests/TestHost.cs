@@ -61,13 +61,16 @@ namespace Configurator.Tests
             }
         }
 
-        private class PortSearcher : IWmiComPortSearcher
+        public class PortSearcher : IWmiComPortSearcher
         {
-            private readonly string[] _ports;
+            public PortSearcher(string[] ports) => Ports = ports;
 
-            public PortSearcher(string[] ports) => _ports = ports;
+            /// <summary>
+            /// The ports found; a test replaces them to let a port vanish
+            /// </summary>
+            public string[] Ports { get; set; }
 
-            public List<string> SearchForDeviceAndVendor(string pid, string vid) => _ports.ToList();
+            public List<string> SearchForDeviceAndVendor(string pid, string vid) => Ports.ToList();
         }
 
         private class FlowNavigator : IMainMenuFlowNavigator

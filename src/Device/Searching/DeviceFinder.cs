@@ -120,7 +120,7 @@ namespace Configurator.Device.Searching
                                     if (checkCts.IsCancellationRequested)
                                         break;
 
-                                    await CheckPort(port);
+                                    await CheckPort(port, checkCts.Token);
                                 }
                             }
                             catch (TaskCanceledException)
@@ -131,11 +131,12 @@ namespace Configurator.Device.Searching
                             {
                                 lock (_runningScans)
                                 {
-                                    if (_runningScans.ContainsKey(port.ToLower()))
+                                    if (_runningScans.TryGetValue(port.ToLower(), out var running) && running == checkCts)
                                     {
                                         _runningScans.Remove(port.ToLower());
                                     }
                                 }
+                                checkCts.Dispose();
                             }
                         }, checkCts.Token);
                         lock (_runningScans)
@@ -186,12 +187,12 @@ namespace Configurator.Device.Searching
         private CancellationTokenSource? _cts;
         private Task? _searchTask;
 
-        private async Task CheckPort(string port)
+        private async Task CheckPort(string port, CancellationToken ct)
         {
             try
             {
                 _logger.LogTrace("Start checking port {port}", port);
-                while (!_cts!.Token.IsCancellationRequested)
+                while (!ct.IsCancellationRequested)
                 {
                     // only check fresh devices
                     var newDevice = false;

@@ -132,6 +132,7 @@ namespace Configurator.UI.Update
                     .SetMessage (P.TUT_InvalidPathMessage)
                     .EnableButton1 (P.TUT_MessageDialog_Button_OK)
                     .ShowDialog ();
+                return;
             }
             // The process is built from the backing field, which holds the same value as FileName.
             _currentProcessSetter.SetProcess(_updateProcessFactory.Create(_fileName));
