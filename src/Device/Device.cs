@@ -95,7 +95,7 @@ namespace Configurator.Device
         {
             _logger.LogTrace("Device close called for port {port}", _port.PortName);
             CallOnClose();
-            _cts?.SaveCancel();
+            _cts?.SafeCancel();
             _cts?.Dispose();
             if (_port.IsOpen)
             {

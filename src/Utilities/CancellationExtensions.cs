@@ -35,7 +35,7 @@ namespace Configurator.Utilities
         /// <summary>
         /// Cancels the source and ignores an already disposed one
         /// </summary>
-        public static void SaveCancel(this CancellationTokenSource cts)
+        public static void SafeCancel(this CancellationTokenSource cts)
         {
             try
             {
