@@ -12,7 +12,7 @@ namespace Configurator.Device
         }
         public static byte[] Calculate(byte[] input, int offset, int count)
         {
-            if (mskTable == null)
+            if (crcTable == null)
             {
                 var table = new ulong[256];
                 for (int i = 0; i < table.Length; i++)
@@ -33,22 +33,22 @@ namespace Configurator.Device
                     table[i] = data;
                 }
 
-                mskTable = table;
+                crcTable = table;
             }
 
             ulong crc = ReverseBits(0xFFFF, 16);
 
             for (int i = offset; i < (offset+count); i++)
             {
-                crc = mskTable[(crc ^ input[i]) & 0xff] ^ (crc >> 8);
+                crc = crcTable[(crc ^ input[i]) & 0xff] ^ (crc >> 8);
             }
 
-            var data2 = (BitConverter.GetBytes((crc ^ 0) & 0xFFFF));
+            var crcBytes = BitConverter.GetBytes(crc & 0xFFFF);
             if (BitConverter.IsLittleEndian == false)
             {
-                Array.Reverse(data2);
+                Array.Reverse(crcBytes);
             }
-            return data2;
+            return crcBytes;
         }
 
         private static ulong ReverseBits(ulong value, int valueLength)
@@ -63,6 +63,6 @@ namespace Configurator.Device
             return reversedValue;
         }
 
-        private static ulong[] mskTable;
+        private static ulong[] crcTable;
     }
 }
