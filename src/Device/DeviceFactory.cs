@@ -7,16 +7,16 @@ namespace Configurator.Device
     public class DeviceFactory
     {
         private readonly Func<ILogger<Device>> _loggerFactory;
-        private readonly DeviceDataReaderFactory _readerDeviceDataReaderFactory;
+        private readonly DeviceDataReaderFactory _readerFactory;
         private readonly ISerialPortFactory _serialPortFactory;
 
-        public DeviceFactory(Func<ILogger<Device>> loggerFactory, DeviceDataReaderFactory readerDeviceDataReaderFactory, ISerialPortFactory serialPortFactory)
+        public DeviceFactory(Func<ILogger<Device>> loggerFactory, DeviceDataReaderFactory readerFactory, ISerialPortFactory serialPortFactory)
         {
             _loggerFactory = loggerFactory;
-            _readerDeviceDataReaderFactory = readerDeviceDataReaderFactory;
+            _readerFactory = readerFactory;
             _serialPortFactory = serialPortFactory;
         }
 
-        public IDevice Create(string portName) => new Device(_serialPortFactory.CreateSerialPort(portName), _loggerFactory.Invoke(), _readerDeviceDataReaderFactory);
+        public IDevice Create(string portName) => new Device(_serialPortFactory.CreateSerialPort(portName), _loggerFactory.Invoke(), _readerFactory);
     }
 }
