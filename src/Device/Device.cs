@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
+using Configurator.Device.Api.App;
 using Configurator.Device.SerialPort;
 using Configurator.Utilities;
 using Microsoft.Extensions.Logging;
@@ -209,8 +210,8 @@ namespace Configurator.Device
             }
         }
 
-        private bool IsValidRestartPackage(RawDataResponse response) => response.Id == 0x00 && (_activeRequest.Command.ModId == 23 
-                                                                                                || _activeRequest.Command.ModId == 253);
+        private bool IsValidRestartPackage(RawDataResponse response) => response.Id == 0x00 && (_activeRequest.Command.ModId == SoftwareSwitchApi.BootLoaderModId 
+                                                                                                || _activeRequest.Command.ModId == SoftwareSwitchApi.SaveSwitchModId);
 
         public async Task<DeviceCommandResponse> SendQueuedCommandAsync(DeviceCommand command, CancellationToken ct)
         {
@@ -338,14 +339,13 @@ namespace Configurator.Device
 
         private static DeviceCommandResponse CreateCommandResponse(RawDataResponse response)
         {
-            var modId = response.ModId;
             byte[] data = null;
             if (response.Length >= 1)
             {
                 data = response.Data;
             }
 
-            return new DeviceCommandResponse(modId, data);
+            return new DeviceCommandResponse(response.ModId, data);
         }
     }
 }

@@ -7,8 +7,8 @@ namespace Configurator.Device.Api.App
 {
     public class SoftwareSwitchApi
     {
-        private const byte BootLoaderModId = 23;
-        private const byte SaveSwitchModId = 253;
+        internal const byte BootLoaderModId = 23;
+        internal const byte SaveSwitchModId = 253;
         private const byte SaveBootLoaderTarget = 1;
         private const byte SaveApplicationTarget = 2;
         private readonly ILogger<SoftwareSwitchApi> _logger;
