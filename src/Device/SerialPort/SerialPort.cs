@@ -2,7 +2,6 @@ using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using System.Threading.Tasks;
-using Configurator.Device.SerialPort;
 
 namespace Configurator.Device.SerialPort
 {
@@ -17,9 +16,7 @@ namespace Configurator.Device.SerialPort
 
         public void Open() => _port.Open();
 
-      #pragma warning disable 67
         public void Close() => _port.Close();
-      #pragma warning restore 67
 
         public Stream BaseStream => _port.BaseStream;
         public bool IsOpen => _port.IsOpen;
