@@ -48,13 +48,13 @@ namespace Configurator.UI
         /// application's resources must hold FontAwesomeSolid by then. FindResource throws if the
         /// resource is missing, and a resource of another type leaves the default null.
         /// </summary>
-        public static readonly DependencyProperty FAFontProperty =
+        public static readonly DependencyProperty FaFontProperty =
             DependencyProperty.Register("FaFont", typeof(FontFamily), typeof(FAButton), new UIPropertyMetadata(Application.Current.FindResource("FontAwesomeSolid") as FontFamily));
 
         public FontFamily FaFont
         {
-            get { return (FontFamily) GetValue(FAFontProperty); }
-            set { SetValue(FAFontProperty, value); }
+            get { return (FontFamily) GetValue(FaFontProperty); }
+            set { SetValue(FaFontProperty, value); }
         }
     }
 }
