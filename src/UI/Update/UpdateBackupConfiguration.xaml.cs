@@ -16,7 +16,6 @@ using Configurator.UI.MessageDialog;
 using Configurator.Update;
 using Microsoft.Win32;
 using ComponentModel = System.ComponentModel;
-using P = Configurator.Properties.Resources;
 
 namespace Configurator.UI.Update
 {
@@ -128,9 +127,9 @@ namespace Configurator.UI.Update
                 // Setting Cancel keeps the wizard on this step while the warning is shown.
                 args.Cancel = true;
                 await _messageDialogBuilderFactory.CreateBuilder ()
-                    .SetTitle (P.TUT_MessageDialog_Title_Attention)
-                    .SetMessage (P.TUT_InvalidPathMessage)
-                    .EnableButton1 (P.TUT_MessageDialog_Button_OK)
+                    .SetTitle (Properties.Resources.TUT_MessageDialog_Title_Attention)
+                    .SetMessage (Properties.Resources.TUT_InvalidPathMessage)
+                    .EnableButton1 (Properties.Resources.TUT_MessageDialog_Button_OK)
                     .ShowDialog ();
                 return;
             }
