@@ -10,7 +10,7 @@ namespace Configurator.Device
     public interface IDeviceApiController
     {
         /// <summary>
-        /// API to check device compatibility
+        /// API to update the firmware
         /// </summary>
         Update.UpdateApi UpdateApi { get; set; }
 

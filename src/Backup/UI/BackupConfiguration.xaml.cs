@@ -25,7 +25,7 @@ using Microsoft.Win32;
 namespace Configurator.Backup.UI
 {
     /// <summary>
-    /// BackupConfiguration.xaml 的互動邏輯
+    /// Interaction logic for BackupConfiguration.xaml
     /// </summary>
     [ExcludeFromCodeCoverage]
     public partial class BackupConfiguration : Page, INotifyPropertyChanged,
