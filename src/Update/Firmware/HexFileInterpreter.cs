@@ -60,9 +60,8 @@ namespace Configurator.Update.Firmware
                         records.Add(new HexDataRecord(currentExtendedLinearAddress, address, data));
                         break;                    
                     case ModeEnd:
-                        var hexFile = new HexFile(records);
                         // Returns at once, so lines after the end record are never read.
-                        return hexFile;
+                        return new HexFile(records);
                     default:
                         // All other record types are skipped.
                         break;
